@@ -1,5 +1,9 @@
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using com.galvorio.myhttpclient;
 using Xunit;
@@ -57,4 +61,17 @@ public class RestUtilsTests : IDisposable {
         Assert.Null(new RestUtils("user", "secret").sendMsg($"http://127.0.0.1:{freePort()}/", "GET", null));
     }
 
+    [Fact]
+    public async Task HttpsSpeaksOnlyTls12AndChecksTheCertificate() {
+        var tls = new TcpListener(IPAddress.Loopback, 0);
+        tls.Start();
+        var certificate = new CertificateRequest("CN=localhost", ECDsa.Create(), HashAlgorithmName.SHA256).CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddDays(1));
+        var server = Task.Run(async () => {
+            using var stream = new SslStream((await tls.AcceptTcpClientAsync()).GetStream());
+            await stream.AuthenticateAsServerAsync(certificate);
+            return stream.SslProtocol;
+        });
+        Assert.Null(new RestUtils("user", "secret").sendMsg($"https://localhost:{((IPEndPoint)tls.LocalEndpoint).Port}/", "GET", null));
+        Assert.Equal(SslProtocols.Tls12, await server);
+    }
 }
