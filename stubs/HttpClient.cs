@@ -17,7 +17,7 @@ namespace org.apache.http {
     }
 }
 
-// RestUtils imports these but uses none of their classes.
+// Imported by RestUtils; empty.
 namespace org.apache.http.client { }
 namespace org.apache.http.conn { }
 
@@ -38,9 +38,7 @@ namespace org.apache.http.auth {
 }
 
 namespace org.apache.http.conn.ssl {
-    public class SSLConnectionSocketFactory(javax.net.ssl.SSLContext sslContext) {
-        internal readonly javax.net.ssl.SSLContext sslContext = sslContext;
-    }
+    public record SSLConnectionSocketFactory(javax.net.ssl.SSLContext sslContext);
 }
 
 namespace org.apache.http.client.entity {
@@ -60,7 +58,7 @@ namespace org.apache.http.client.entity {
 
 namespace org.apache.http.client.methods {
     public abstract class HttpRequestBase(string method, string uri) {
-        internal readonly Uri uri = new Uri(uri);
+        internal readonly Uri uri = new(uri);
         private readonly List<(string name, string value)> headers = new();
         private byte[] entity;
 
@@ -71,7 +69,7 @@ namespace org.apache.http.client.methods {
         internal HttpRequestMessage toMessage(AuthenticationHeaderValue authorization) {
             var message = new HttpRequestMessage(new HttpMethod(method), uri) { Content = new ByteArrayContent(entity ?? []) };
             message.Headers.Authorization = authorization;
-            foreach ((string name, string value) in headers) {
+            foreach (var (name, value) in headers) {
                 if (!message.Headers.TryAddWithoutValidation(name, value)) {
                     message.Content.Headers.TryAddWithoutValidation(name, value);
                 }
@@ -126,7 +124,7 @@ namespace org.apache.http.impl.client {
     }
 
     public class CloseableHttpClient(HttpClient client) {
-        // Sends credentials only after a 401 with a Basic challenge, and only once.
+        // Sends credentials once, after a 401 with a Basic challenge.
         public HttpResponse execute(HttpRequestBase request, HttpClientContext context) {
             var response = client.Send(request.toMessage(null));
             if ((int)response.StatusCode == 401 && response.Headers.WwwAuthenticate.Any(c => c.Scheme.Equals("Basic", StringComparison.OrdinalIgnoreCase))) {

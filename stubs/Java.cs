@@ -15,13 +15,12 @@ namespace java.security {
 
     public class NoSuchAlgorithmException(string message) : java.lang.Throwable(message);
 
-    // TLS takes its randomness from the platform.
     public class SecureRandom;
 }
 
 namespace java.net {
     public class URL(string spec) {
-        private readonly Uri uri = new Uri(spec);
+        private readonly Uri uri = new(spec);
 
         public string getHost() => uri.Host;
 
@@ -30,11 +29,9 @@ namespace java.net {
 }
 
 namespace javax.net.ssl {
-    public class SSLContext(SslProtocols protocol) {
-        internal readonly SslProtocols protocol = protocol;
-
+    public record SSLContext(SslProtocols protocol) {
         public static SSLContext getInstance(string protocol) => new(protocol == "TLSv1.2" ? SslProtocols.Tls12
-            : throw new java.security.NoSuchAlgorithmException(protocol + " SSLContext not available"));
+            : throw new java.security.NoSuchAlgorithmException(protocol));
 
         // Null managers keep the platform's trust.
         public void init(object[] keyManagers, object[] trustManagers, java.security.SecureRandom random) {
