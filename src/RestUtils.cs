@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
@@ -23,9 +24,8 @@ namespace com.galvorio.myhttpclient {
         /// Gets the shared http client, creating it on first use.
         /// </summary>
         /// <returns>http client.</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static CloseableHttpClient getHttpClient() {
-            // The check and assignment are not synchronized, so concurrent first calls can each
-            // build a client and one of them is replaced.
             if (httpClient == null) {
                 try {
                     // If either caught exception occurs, httpClient stays null and is returned as
