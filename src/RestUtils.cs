@@ -13,6 +13,7 @@ using org.apache.http.client;
 using org.apache.http.impl.client;
 using org.apache.http;
 using org.apache.http.util;
+using org.apache.http.entity;
 using org.apache.http.auth;
 
 namespace com.galvorio.myhttpclient {
@@ -84,7 +85,7 @@ namespace com.galvorio.myhttpclient {
                     post.addHeader("Content-Type", "application/json;charset=utf-8");
                     // A null param sends the request with no body.
                     if (param != null) {
-                        post.setEntity(EntityBuilder.create().setText(param).build());
+                        post.setEntity(EntityBuilder.create().setText(param).setContentType(ContentType.APPLICATION_JSON).build());
                     }
 
                     var response = getHttpClient().execute(post, localContext);
@@ -94,7 +95,7 @@ namespace com.galvorio.myhttpclient {
                     HttpPut put = new HttpPut(serverUrl);
                     put.addHeader("Content-Type", "application/json;charset=utf-8");
                     if (param != null) {
-                        put.setEntity(EntityBuilder.create().setText(param).build());
+                        put.setEntity(EntityBuilder.create().setText(param).setContentType(ContentType.APPLICATION_JSON).build());
                     }
 
                     var response = getHttpClient().execute(put, localContext);

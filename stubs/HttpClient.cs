@@ -41,9 +41,16 @@ namespace org.apache.http.conn.ssl {
     public record SSLConnectionSocketFactory(javax.net.ssl.SSLContext sslContext);
 }
 
+namespace org.apache.http.entity {
+    public record ContentType(Encoding charset) {
+        public static readonly ContentType APPLICATION_JSON = new(Encoding.UTF8);
+    }
+}
+
 namespace org.apache.http.client.entity {
     public class EntityBuilder {
         private string text;
+        private Encoding charset = Encoding.Latin1;
 
         public static EntityBuilder create() => new();
 
@@ -52,7 +59,12 @@ namespace org.apache.http.client.entity {
             return this;
         }
 
-        public byte[] build() => Encoding.UTF8.GetBytes(text);
+        public EntityBuilder setContentType(org.apache.http.entity.ContentType contentType) {
+            charset = contentType.charset;
+            return this;
+        }
+
+        public byte[] build() => charset.GetBytes(text);
     }
 }
 

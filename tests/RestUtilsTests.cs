@@ -28,7 +28,7 @@ public class RestUtilsTests : IDisposable {
         return port;
     }
 
-    // Asks for Basic credentials, then answers with what it received.
+    // Asks for Basic credentials and echoes the request.
     private async Task serve() {
         while (true) {
             var context = await listener.GetContextAsync();
@@ -47,7 +47,7 @@ public class RestUtilsTests : IDisposable {
     [Theory]
     [InlineData("GET", "id=7", "GET /?id=7" + json)]
     [InlineData("DELETE", "id=7", "DELETE /?id=7" + json)]
-    [InlineData("post", "Zoë", "POST /" + json + "Zoë")]
+    [InlineData("post", "Ω", "POST /" + json + "Ω")]
     [InlineData("PUT", "Zoë", "PUT /" + json + "Zoë")]
     [InlineData("POST", null, "POST /" + json)]
     public void SendsEachMethodWithBasicCredentials(string method, string param, string answer) {
