@@ -48,9 +48,8 @@ namespace com.galvorio.myhttpclient {
 
             // Use the platform's default trust managers
             sslContext.init(null, null, new java.security.SecureRandom());
-            SSLConnectionSocketFactory sslSocketFactory = new SSLConnectionSocketFactory(sslContext);
 
-            return sslSocketFactory;
+            return new SSLConnectionSocketFactory(sslContext);
         }
 
         private string userName;
