@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -139,7 +140,7 @@ namespace org.apache.http.impl.client {
         // Sends credentials once, after a 401 with a Basic challenge.
         public HttpResponse execute(HttpRequestBase request, HttpClientContext context) {
             var response = client.Send(request.toMessage(null));
-            if ((int)response.StatusCode == 401 && response.Headers.WwwAuthenticate.Any(c => c.Scheme.Equals("Basic", StringComparison.OrdinalIgnoreCase))) {
+            if (response.StatusCode == HttpStatusCode.Unauthorized && response.Headers.WwwAuthenticate.Any(c => c.Scheme.Equals("Basic", StringComparison.OrdinalIgnoreCase))) {
                 var credentials = context.credentialsProvider.getCredentials(request.uri);
                 if (credentials != null) {
                     response = client.Send(request.toMessage(credentials.toBasic()));
